@@ -34,8 +34,8 @@ namespace ValbeLio.License.Client
                 return resultObject;
             }
 
-            // A 204 has no body to parse, so the result stays Success-free and Result stays at its
-            // default.
+            // A 204 has no body to parse, so the result keeps the enum's default, Success, and Result
+            // stays at its default.
             if (response.StatusCode != HttpStatusCode.NoContent)
             {
                 GetDeserializedObject(resultObject, responseMessage);

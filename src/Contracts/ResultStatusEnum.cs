@@ -1,0 +1,8 @@
+namespace ValbeLio.License.Contracts
+{
+    public enum ResultStatusEnum
+    {
+        Success,
+        Error
+    }
+}

@@ -1,0 +1,7 @@
+namespace ValbeLio.License.Contracts.Request
+{
+    public class UseLicenceRequest
+    {
+        public int LicenseId { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace ValbeLio.License.Contracts.Exceptions
+{
+    public class UserNotFoundException : Exception
+    {
+    }
+}
