@@ -24,7 +24,7 @@ namespace ValbeLio.License.Client
             // authenticated request.
             if (option == null || string.IsNullOrWhiteSpace(option.BaseUrl))
             {
-                throw new ArgumentNullException("Base Url is null or empty!");
+                throw new ArgumentNullException(nameof(option), "Base Url is null or empty!");
             }
 
             var baseUrl = option.BaseUrl;

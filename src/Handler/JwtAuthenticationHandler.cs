@@ -39,6 +39,7 @@ namespace ValbeLio.License.Client.Handler
 
             if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
+                response.Dispose();
                 // Only one retry: a second 401 is returned to the caller, and a failed refresh
                 // throws.
                 await _userAuthenticationService.RefreshTokenAsync(ct);
