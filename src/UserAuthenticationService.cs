@@ -9,6 +9,7 @@ using ValbeLio.License.Contracts;
 using ValbeLio.License.Contracts.Abstractions;
 using ValbeLio.License.Contracts.Exceptions;
 using ValbeLio.License.Contracts.Options;
+using Request = ValbeLio.License.Contracts.Request;
 using Response = ValbeLio.License.Contracts.Response;
 
 namespace ValbeLio.License.Client
@@ -35,7 +36,7 @@ namespace ValbeLio.License.Client
 
         public async Task<ResultObject<Response.LoginDataDto>> LoginAsync(CancellationToken ct = default)
         {
-            var payload = JsonConvert.SerializeObject(new global::ValbeLio.License.Contracts.Request.LoginRequest(_option.Username, _option.Password));
+            var payload = JsonConvert.SerializeObject(new Request.LoginRequest(_option.Username, _option.Password));
             var response = await _httpClient.PostAsync("auth/login",
                 new StringContent(payload, Encoding.UTF8, "application/json"),
                 ct);
@@ -114,7 +115,7 @@ namespace ValbeLio.License.Client
         {
             var userId = GetUserId();
             var refreshToken = GetRefreshToken();
-            var payload = JsonConvert.SerializeObject(new global::ValbeLio.License.Contracts.Request.RefreshTokenRequest(userId, refreshToken));
+            var payload = JsonConvert.SerializeObject(new Request.RefreshTokenRequest(userId, refreshToken));
             var response = await _httpClient.PostAsync("auth/refresh",
                 new StringContent(payload, Encoding.UTF8, "application/json"),
                 ct);

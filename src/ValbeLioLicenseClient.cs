@@ -9,6 +9,7 @@ using ValbeLio.License.Client.Handler;
 using ValbeLio.License.Contracts;
 using ValbeLio.License.Contracts.Abstractions;
 using ValbeLio.License.Contracts.Options;
+using Request = ValbeLio.License.Contracts.Request;
 using Response = ValbeLio.License.Contracts.Response;
 
 namespace ValbeLio.License.Client
@@ -50,7 +51,7 @@ namespace ValbeLio.License.Client
         }
         
         public async Task<ResultObject<Response.LoginDataDto>> LoginAsync(
-            global::ValbeLio.License.Contracts.Request.LoginRequest requestDto, CancellationToken ct = default)
+            Request.LoginRequest requestDto, CancellationToken ct = default)
         {
             var payload = JsonConvert.SerializeObject(requestDto);
             HttpResponseMessage response = await _httpClient.PostAsync(
@@ -69,7 +70,7 @@ namespace ValbeLio.License.Client
             return _httpClient;
         }
 
-        public async Task<ResultObject<Response.LoginDataDto>> RefreshTokenAsync(global::ValbeLio.License.Contracts.Request.RefreshTokenRequest requestDto, CancellationToken ct = default)
+        public async Task<ResultObject<Response.LoginDataDto>> RefreshTokenAsync(Request.RefreshTokenRequest requestDto, CancellationToken ct = default)
         {
             var payload = JsonConvert.SerializeObject(requestDto);
             var response = await _httpClient.PostAsync("auth/refresh",
@@ -96,7 +97,7 @@ namespace ValbeLio.License.Client
             return await _httpResponseService.ProcessResponse<List<Response.ActiveSessionDto>>(response, ct);
         }
 
-        public async Task<ResultObject<Response.LicenceTokenDto>> UseLicenceAsync(global::ValbeLio.License.Contracts.Request.UseLicenceRequest request, CancellationToken ct = default)
+        public async Task<ResultObject<Response.LicenceTokenDto>> UseLicenceAsync(Request.UseLicenceRequest request, CancellationToken ct = default)
         {
             var payload = JsonConvert.SerializeObject(request);
             var response = await _httpClient.PostAsync("licenses/use",
@@ -105,7 +106,7 @@ namespace ValbeLio.License.Client
             return await _httpResponseService.ProcessResponse<Response.LicenceTokenDto>(response, ct);
         }
 
-        public async Task<ResultObject<Response.LicenceTokenDto>> RefreshSessionAsync(global::ValbeLio.License.Contracts.Request.RefreshLicenceDto request, CancellationToken ct = default)
+        public async Task<ResultObject<Response.LicenceTokenDto>> RefreshSessionAsync(Request.RefreshLicenceDto request, CancellationToken ct = default)
         {
             var payload = JsonConvert.SerializeObject(request);
             var response = await _httpClient.PostAsync("licenses/refresh",
@@ -114,7 +115,7 @@ namespace ValbeLio.License.Client
             return await _httpResponseService.ProcessResponse<Response.LicenceTokenDto>(response, ct);
         }
 
-        public async Task<ResultObject<int>> FreeLicenceAsync(global::ValbeLio.License.Contracts.Request.FreeLicence request, CancellationToken ct = default)
+        public async Task<ResultObject<int>> FreeLicenceAsync(Request.FreeLicence request, CancellationToken ct = default)
         {
             var payload = JsonConvert.SerializeObject(request);
             var response = await _httpClient.PostAsync("licenses/free",
