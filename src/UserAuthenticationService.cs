@@ -79,15 +79,15 @@ namespace ValbeLio.License.Client
 
         private T GetObjectFromMemoryCache<T>(string key)
         {
-            var token = _memoryCache.Get(key);
-            if (token is null)
+            var value = _memoryCache.Get(key);
+            if (value is null)
             {
                 return default;
             }
 
             // A direct cast: the stored value must be exactly of type T, a boxed int for "UserId"
             // and a string for "Token".
-            return (T)token;
+            return (T)value;
         }
 
         public Guid GetRefreshToken()
