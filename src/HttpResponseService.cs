@@ -51,8 +51,7 @@ namespace ValbeLio.License.Client
                 // Success is set first and only overwritten if deserialization throws; a literal
                 // "null" body still counts as Success with a null Result.
                 resultObject.ResultStatus = ResultStatusEnum.Success;
-                var result = JsonConvert.DeserializeObject<T>(payload);
-                resultObject.Result = result;
+                resultObject.Result = JsonConvert.DeserializeObject<T>(payload);
             }
             catch (Exception e)
             {

@@ -28,7 +28,6 @@ namespace ValbeLio.License.Client
                 throw new ArgumentNullException(nameof(option), "Base Url is null or empty!");
             }
 
-            var baseUrl = option.BaseUrl;
             // With the handler, every request first signs in if needed and retries once after a
             // 401; without it, calls go out with no Authorization header.
             if (useHandler)
@@ -45,7 +44,7 @@ namespace ValbeLio.License.Client
 
             // Relative paths such as "auth/login" resolve against this base, so a base URL without
             // a trailing slash drops its last path segment.
-            _httpClient.BaseAddress = new Uri(baseUrl);
+            _httpClient.BaseAddress = new Uri(option.BaseUrl);
             
             _httpResponseService = new HttpResponseService();
         }
